@@ -1,0 +1,53 @@
+using System;
+using CefSharp;
+using litcore.iecef;
+using litsdk;
+
+namespace litcef
+{
+    /// <summary>
+    /// Registered as a tab-group activity that needs WinForms and the CefSharp reference; Index
+    /// orders it among the activities.
+    /// </summary>
+    [ActivityInfo(Name = "生成PDF", IsFront = false, Index = 44, IsWinForm = true, RefFile = "CefSharp")]
+    public class CefToPdf : ToPdf
+    {
+        public override void Execute(ActivityContext context)
+        {
+            CefLoad.LoadBrowser();
+
+            var browser = CefLoad.CefUI_Select.browser;
+
+            string jsonPath = context.ReplaceVar(PdfPath);
+
+            CefSharp.PdfPrintSettings printSetting = new CefSharp.PdfPrintSettings();
+            printSetting.ScaleFactor = ScaleFactor;
+            // The PDF is written asynchronously and the task is not awaited, so Execute returns
+            // and logs before the file may exist.
+            browser.GetMainFrame().Browser.PrintToPdfAsync( jsonPath, printSetting);
+            API.WriteLog.Invoke("生成PDF路径：" + jsonPath);
+        }
+        public override void Validate(ActivityContext context)
+        {
+            // The lazy value is created only once, and only when a main form exists to host it.
+            if (!CefLoad.OT4LvhhaV.IsValueCreated && API.GetMainForm != null)
+            {
+                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            }
+
+            base.Validate(context);
+        }
+        public override void ShowConfig()
+        {
+            if (!CefLoad.OT4LvhhaV.IsValueCreated)
+            {
+                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            }
+
+            base.ShowConfig();
+        }
+
+        public override ActivityGroup Group => ActivityGroup.Tab;
+
+    }
+}
