@@ -107,13 +107,13 @@ namespace litcef
 
         public override void Validate(ActivityContext context)
         {
-            if (!CefLoad.OT4LvhhaV.IsValueCreated && API.GetMainForm != null) CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null) CefLoad.LazyInstance.Value.EnableReferer();
             base.Validate(context);
         }
 
         public override void ShowConfig()
         {
-            if (!CefLoad.OT4LvhhaV.IsValueCreated) CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            if (!CefLoad.LazyInstance.IsValueCreated) CefLoad.LazyInstance.Value.EnableReferer();
             FullSupport = false;
             base.ShowConfig();
         }

@@ -65,14 +65,14 @@ namespace litcef
 
         public override void Validate(litsdk.ActivityContext context)
         {
-            if (!CefLoad.OT4LvhhaV.IsValueCreated && litsdk.API.GetMainForm != null)
-                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            if (!CefLoad.LazyInstance.IsValueCreated && litsdk.API.GetMainForm != null)
+                CefLoad.LazyInstance.Value.EnableReferer();
             base.Validate(context);
         }
 
         public override void ShowConfig()
         {
-            if (!CefLoad.OT4LvhhaV.IsValueCreated) CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            if (!CefLoad.LazyInstance.IsValueCreated) CefLoad.LazyInstance.Value.EnableReferer();
 
             base.ShowConfig();
         }

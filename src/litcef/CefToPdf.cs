@@ -30,18 +30,18 @@ namespace litcef
         public override void Validate(ActivityContext context)
         {
             // The lazy value is created only once, and only when a main form exists to host it.
-            if (!CefLoad.OT4LvhhaV.IsValueCreated && API.GetMainForm != null)
+            if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null)
             {
-                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+                CefLoad.LazyInstance.Value.EnableReferer();
             }
 
             base.Validate(context);
         }
         public override void ShowConfig()
         {
-            if (!CefLoad.OT4LvhhaV.IsValueCreated)
+            if (!CefLoad.LazyInstance.IsValueCreated)
             {
-                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+                CefLoad.LazyInstance.Value.EnableReferer();
             }
 
             base.ShowConfig();

@@ -42,6 +42,7 @@ namespace litcef
             browser.LifeSpanHandler = new LifeSpan.LifeSpanHandler();
             browser.JsDialogHandler = new BrowserDialogs.JsDialogHandler();
             browser.DownloadHandler = ClientDownloadHandler;
+            browser.RequestHandler = new RequestHandling.RequestHandler();
 
             // Load hooks and the picking timer exist only while a workflow is being designed; at
             // run time the browser just browses.

@@ -133,8 +133,8 @@ namespace litcef
         /// <param name="context"></param>
         public override void Validate(ActivityContext context)
         {
-            if (!CefLoad.OT4LvhhaV.IsValueCreated && API.GetMainForm != null)
-                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null)
+                CefLoad.LazyInstance.Value.EnableReferer();
 
             base.Validate(context);
         }
@@ -145,8 +145,8 @@ namespace litcef
         public override void ShowConfig()
         {
             // 加载首页浏览器
-            if (!CefLoad.OT4LvhhaV.IsValueCreated)
-                CefLoad.OT4LvhhaV.Value.E4utlZuDf();
+            if (!CefLoad.LazyInstance.IsValueCreated)
+                CefLoad.LazyInstance.Value.EnableReferer();
 
             base.ShowConfig();
         }
