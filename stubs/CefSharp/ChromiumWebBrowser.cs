@@ -132,9 +132,14 @@ namespace CefSharp.WinForms
                 callback.Continue(false);
         }
 
+        /// <summary>
+        /// Asks Chromium itself for the picture: a capture that never returns (as one taken while
+        /// a page commits can) then holds up no other call.
+        /// </summary>
         void TakePicture() => Task.Run(async () =>
         {
-            picture = Image.FromStream(new MemoryStream(await Page.ScreenshotDataAsync()));
+            var shot = await Page.Client.SendAsync<JsonElement>("Page.captureScreenshot");
+            picture = Image.FromStream(new MemoryStream(Convert.FromBase64String(shot.GetProperty("data").GetString())));
             if (IsHandleCreated) BeginInvoke(new Action(Invalidate));
         }).ContinueWith(t => t.Exception);
 
