@@ -35,6 +35,7 @@ namespace example
                 control.Dock = DockStyle.Fill;
                 tab.Controls.Add(control);
                 tabs.TabPages.Add(tab);
+                tabs.SelectedTab = tab;
             }));
             API.GetTabPages = () => (List<UserControl>)Invoke(new Func<List<UserControl>>(() =>
                 tabs.TabPages.Cast<TabPage>().Select(tab => (UserControl)tab.Tag).ToList()));

@@ -3,6 +3,7 @@
 // PuppeteerSharp; the interfaces hold only the members that this stand-in calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using P = PuppeteerSharp;
@@ -13,6 +14,7 @@ namespace CefSharp
     {
         static P.IBrowser chromium;
         internal static P.IBrowserContext Context;
+        internal static readonly string DownloadDir = Path.Combine(Path.GetTempPath(), "litcef-downloads");
         internal static readonly List<Task> PendingPdfs = new List<Task>();
 
         /// <summary>
@@ -40,10 +42,14 @@ namespace CefSharp
 
         /// <summary>
         /// The shared request context becomes a new one through that proxy server (none when
-        /// empty); each browser moves into it at its next Load.
+        /// empty); each browser moves into it at its next Load. Its downloads go into DownloadDir,
+        /// each named by its guid, until the browser that began it moves the file.
         /// </summary>
-        internal static void SetProxy(string server) => Context = Run(() =>
-            chromium.CreateBrowserContextAsync(new P.BrowserContextOptions { ProxyServer = server == "" ? null : server }));
+        internal static void SetProxy(string server) => Context = Run(() => chromium.CreateBrowserContextAsync(new P.BrowserContextOptions
+        {
+            ProxyServer = server == "" ? null : server,
+            DownloadBehavior = new P.DownloadBehavior { Policy = P.DownloadPolicy.AllowAndName, DownloadPath = DownloadDir },
+        }));
 
         public static void Shutdown()
         {

@@ -14,7 +14,6 @@ namespace CefSharp.WinForms
 {
     public class ChromiumWebBrowser : Control, IWebBrowser
     {
-        static readonly string DownloadDir = Path.Combine(Path.GetTempPath(), "litcef-downloads");
         internal P.IPage Page;
         Image picture;
         bool closePopup;
@@ -68,7 +67,6 @@ namespace CefSharp.WinForms
                 RequestHandler?.GetResourceRequestHandler(this, GetBrowser(), e.Request.Frame == null ? null : new Frame(GetBrowser(), e.Request.Frame),
                     new Request { Url = e.Request.Url, Method = e.Request.Method.ToString() }, e.Request.IsNavigationRequest, false, "", ref disable);
             };
-            page.Client.SendAsync("Browser.setDownloadBehavior", new { behavior = "allowAndName", downloadPath = DownloadDir, eventsEnabled = true, browserContextId = page.BrowserContext.Id });
             Page = page;
             FitViewport();
         }
@@ -95,19 +93,18 @@ namespace CefSharp.WinForms
                     closePopup = LifeSpanHandler?.OnBeforePopup(this, GetBrowser(), GetMainFrame(), data.GetProperty("url").GetString(), data.GetProperty("windowName").GetString(),
                         default, data.GetProperty("userGesture").GetBoolean(), null, null, null, ref noJavascriptAccess, out _) == true;
                     break;
-                case "Browser.downloadWillBegin":
-                    if (Page.Frames.All(f => f.Id != data.GetProperty("frameId").GetString())) return;
+                case "Page.downloadWillBegin":
                     var item = new DownloadItem { Url = data.GetProperty("url").GetString() };
                     var callback = new BeforeDownloadCallback();
                     DownloadHandler?.OnBeforeDownload(this, GetBrowser(), item, callback);
                     downloads[data.GetProperty("guid").GetString()] = (item, callback.Path);
                     break;
-                case "Browser.downloadProgress":
+                case "Page.downloadProgress":
                     var guid = data.GetProperty("guid").GetString();
                     if (!downloads.TryGetValue(guid, out var download)) return;
                     DownloadHandler?.OnDownloadUpdated(this, GetBrowser(), download.Item, null);
                     if (data.GetProperty("state").GetString() != "completed") return;
-                    var file = Path.Combine(DownloadDir, guid);
+                    var file = Path.Combine(Cef.DownloadDir, guid);
                     if (download.Path == null)
                         File.Delete(file);
                     else
