@@ -96,18 +96,22 @@ namespace litcef.Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<string>();
+            void Answer(TcpClient client)
+            {
+                var line = new StreamReader(client.GetStream()).ReadLine();
+                lock (requests) requests.Add(line);
+                var body = respond(line);
+                if (body == null) return;
+                var bytes = Encoding.UTF8.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: {Encoding.UTF8.GetByteCount(body)}\r\nConnection: close\r\n\r\n{body}");
+                client.GetStream().Write(bytes, 0, bytes.Length);
+                client.Close();
+            }
             new Thread(() =>
             {
                 while (true)
                 {
                     var client = listener.AcceptTcpClient();
-                    var line = new StreamReader(client.GetStream()).ReadLine();
-                    lock (requests) requests.Add(line);
-                    var body = respond(line);
-                    if (body == null) continue;
-                    var bytes = Encoding.UTF8.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: {Encoding.UTF8.GetByteCount(body)}\r\nConnection: close\r\n\r\n{body}");
-                    client.GetStream().Write(bytes, 0, bytes.Length);
-                    client.Close();
+                    new Thread(() => Answer(client)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
             return (((IPEndPoint)listener.LocalEndpoint).Port, requests);

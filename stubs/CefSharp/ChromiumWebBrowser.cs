@@ -161,7 +161,12 @@ namespace CefSharp.WinForms
         {
             base.OnMouseUp(e);
             if (e.Button == MouseButtons.Left)
-                Page.Mouse.ClickAsync(e.X, e.Y).ContinueWith(t => TakePicture());
+                Task.Run(async () =>
+                {
+                    // Chromium leaves the input of a page in the background waiting.
+                    await Page.BringToFrontAsync();
+                    await Page.Mouse.ClickAsync(e.X, e.Y);
+                }).ContinueWith(t => TakePicture());
             else if (e.Button == MouseButtons.Right)
                 MenuHandler?.RunContextMenu(this, GetBrowser(), GetMainFrame(), null, new MenuModel(), null);
         }
