@@ -127,22 +127,24 @@ namespace litcef.Tests
         public void SwitchTab_opens_selects_and_closes_tabs()
         {
             var context = Context(("tab", "second"));
-            Run(context, new CefSwitchTab { SwitchTabType = SwitchTabType.NewTab, TabName = "{tab}" }, Open(Page("tab.html", "<title>second</title>")),
+            Run(context, new CefSwitchTab { SwitchTabType = SwitchTabType.Last, DefaultTab = true }, Open(Page("tab-default.html", "<title>default</title>")),
+                new CefSwitchTab { SwitchTabType = SwitchTabType.NewTab, TabName = "{tab}" }, Open(Page("tab.html", "<title>second</title>")),
                 new CefSwitchTab { SwitchTabType = SwitchTabType.Last, DefaultTab = true }, Js("document.title", "default"),
                 new CefSwitchTab { SwitchTabType = SwitchTabType.Last, UseRegex = true, TabName = "^sec" }, Js("document.title", "regex"),
                 new CefSwitchTab { SwitchTabType = SwitchTabType.NewTab, TabName = "third" },
                 new CefSwitchTab { SwitchTabType = SwitchTabType.Last, LastTab = true }, Js("document.title", "last"),
                 new CefSwitchTab { SwitchTabType = SwitchTabType.Close, TabName = "second" });
-            Assert.NotEqual("second", context.GetStr("default"));
+            Assert.Equal("default", context.GetStr("default"));
             Assert.Equal("second", context.GetStr("regex"));
             Assert.Equal("", context.GetStr("last"));
             var names = litsdk.API.GetTabPages().Select(t => t.AccessibleName).ToList();
             Assert.Contains("second", names);
+            Assert.Contains("当前选择浏览器", names);
             Assert.DoesNotContain("third", names);
 
             Run(context, new CefSwitchTab { SwitchTabType = SwitchTabType.CloseAndChangeDefault, TabName = "second" }, Js("document.title", "after"));
             Assert.DoesNotContain("second", litsdk.API.GetTabPages().Select(t => t.AccessibleName));
-            Assert.Equal(context.GetStr("default"), context.GetStr("after"));
+            Assert.Equal("default", context.GetStr("after"));
         }
 
         [Fact]
