@@ -142,7 +142,8 @@ namespace litcef.Tests
             Assert.Contains("当前选择浏览器", names);
             Assert.DoesNotContain("third", names);
 
-            Run(context, new CefSwitchTab { SwitchTabType = SwitchTabType.CloseAndChangeDefault, TabName = "second" }, Js("document.title", "after"));
+            var log = Run(context, new CefSwitchTab { SwitchTabType = SwitchTabType.CloseAndChangeDefault, TabName = "second" }, Js("document.title", "after"));
+            Assert.Contains("已选中CefUi标签页：当前选择浏览器", log);
             Assert.DoesNotContain("second", litsdk.API.GetTabPages().Select(t => t.AccessibleName));
             Assert.Equal("default", context.GetStr("after"));
         }
@@ -160,9 +161,10 @@ namespace litcef.Tests
             var pdf = PathOf("page.pdf");
             File.Delete(pdf);
             Run(Context(("pdf", pdf)), Open(Page("pdf.html", "<h1>PDF</h1>")), new CefToPdf { PdfPath = "{pdf}", ScaleFactor = 50 });
-            for (var i = 0; i < 50 && !File.Exists(pdf); i++) Thread.Sleep(100);
-            Thread.Sleep(200);
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+
+            var missing = PathOf("missing/page.pdf");
+            Assert.Equal("生成PDF失败：" + missing, Error(new CefToPdf { PdfPath = missing }));
         }
 
         [Fact]

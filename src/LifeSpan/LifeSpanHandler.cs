@@ -52,7 +52,8 @@ namespace LifeSpan
                             API.AddTabPage(s);
 
                             // This loop runs on the UI thread, so DoEvents keeps messages pumping
-                            // while the browser initialises; after 30 seconds it throws.
+                            // while the browser initialises; after 30 seconds it throws, and the
+                            // failure is logged below.
                             while (s.browser.IsBrowserInitialized == false)
                             {
                                 Thread.Sleep(100);
@@ -62,6 +63,10 @@ namespace LifeSpan
 
                             s.browser.Load(targetUrl);
                         }));
+                    }
+                    catch (Exception ex)
+                    {
+                        API.WriteLog(ex.Message);
                     }
                     finally
                     {

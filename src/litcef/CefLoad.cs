@@ -20,7 +20,7 @@ namespace litcef
         /// </summary>
         public static void LoadBrowser()
         {
-            if (CefUI_Select == null || CefUI_Select.IsDisposed || CefUI_Select.browser.IsDisposed)
+            if (CefUI_Select == null || CefUI_Select.IsDisposed)
                 CefUI_Select = CefUI.Instance;
             if (CefUI_Select.Parent == null)
                 API.AddTabPage(CefUI_Select);

@@ -27,14 +27,14 @@ namespace litcef
             context.ReplaceVar(Referer);
             chromeHost.Tag = NewWindow;
             Stopwatch stopWatch = new Stopwatch();
-            // 开始加载页面
-            chromeHost.Load(url!);
             try
             {
                 // Set before subscribing so a quick LoadingStateChanged(false) is not overwritten
                 // and the loop does not exit early.
                 isloading = true;
                 chromeHost.LoadingStateChanged += CefNavigate_LoadingStateChanged;//设置事件
+                // 开始加载页面
+                chromeHost.Load(url!);
                 stopWatch.Start();
                 // Gives the load time to begin, so the loop does not see a stale idle state before
                 // loading starts.

@@ -98,9 +98,9 @@ namespace litcef
                     if (tmpCefUi.Equals(CefUI.Instance)) throw new Exception(@"默认标签页不能关闭");
                     tmpCefUi.browser.Dispose();
                     litsdk.API.CloseTabPage(tmpCefUi);
-                    CefLoad.CefUI_Select = tmpCefUi;
+                    CefLoad.CefUI_Select = CefUI.Instance;
 
-                    litsdk.API.WriteLog(@"已选中CefUi标签页：" + tmpCefUi.AccessibleName);
+                    litsdk.API.WriteLog(@"已选中CefUi标签页：" + CefLoad.CefUI_Select.AccessibleName);
                     break;
                 case litcore.ictype.SwitchTabType.Close:
                 {

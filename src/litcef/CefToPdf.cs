@@ -22,9 +22,9 @@ namespace litcef
 
             CefSharp.PdfPrintSettings printSetting = new CefSharp.PdfPrintSettings();
             printSetting.ScaleFactor = ScaleFactor;
-            // The PDF is written asynchronously and the task is not awaited, so Execute returns
-            // and logs before the file may exist.
-            browser.GetMainFrame().Browser.PrintToPdfAsync( jsonPath, printSetting);
+            // Waits until the PDF is written; a failed export ends the activity.
+            if (!browser.GetMainFrame().Browser.PrintToPdfAsync( jsonPath, printSetting).Result)
+                throw new Exception("生成PDF失败：" + jsonPath);
             API.WriteLog.Invoke("生成PDF路径：" + jsonPath);
         }
         public override void Validate(ActivityContext context)

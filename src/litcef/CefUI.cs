@@ -151,6 +151,12 @@ namespace litcef
             {
                 components.Dispose();
             }
+            // The form outlives this control, so its events must no longer reach it.
+            if (form != null)
+            {
+                form.Activated -= CefUI_Activated;
+                form.Deactivate -= CefUI_Deactivate;
+            }
             // The timer is disposed even when disposing is false.
             timer.Dispose();
             base.Dispose(disposing);
@@ -185,7 +191,7 @@ namespace litcef
         #endregion
         void CefUI_Load(object sender, System.EventArgs e)
         {
-            Form form = this.FindForm();
+            form = this.FindForm();
             // Picking follows the form's focus: the timer stops on Deactivate and restarts on
             // Activated.
             form.Activated += CefUI_Activated;
@@ -207,5 +213,6 @@ namespace litcef
         internal static bool ContextMenuToggled;
         TabPage tabPage;
         TabControl tabControl;
+        Form form;
     }
 }

@@ -15,7 +15,7 @@ namespace CefSharp
         static P.IBrowser chromium;
         internal static P.IBrowserContext Context;
         internal static readonly string DownloadDir = Path.Combine(Path.GetTempPath(), "litcef-downloads");
-        internal static readonly List<Task> PendingPdfs = new List<Task>();
+        static readonly object StartLock = new object();
 
         /// <summary>
         /// Runs the browser calls given to it one at a time, in order, off the WinForms thread.
@@ -28,7 +28,7 @@ namespace CefSharp
 
         internal static void Start()
         {
-            lock (PendingPdfs)
+            lock (StartLock)
                 if (chromium == null)
                 {
                     chromium = Run(() => P.Puppeteer.LaunchAsync(new P.LaunchOptions
@@ -54,9 +54,8 @@ namespace CefSharp
         public static void Shutdown()
         {
             UIThreadTaskFactory.StartNew(() => { }).Wait();
-            lock (PendingPdfs)
+            lock (StartLock)
             {
-                Task.WaitAll(PendingPdfs.ToArray());
                 chromium?.CloseAsync().Wait();
                 chromium = null;
             }

@@ -200,10 +200,8 @@ namespace CefSharp.WinForms
         public Task<bool> PrintToPdfAsync(string path, PdfPrintSettings settings = null)
         {
             var page = owner.Page;
-            var task = Task.Run(() => page.PdfAsync(path, new P.PdfOptions { Scale = settings?.ScaleFactor > 0 ? settings.ScaleFactor / 100m : 1 }))
+            return Task.Run(() => page.PdfAsync(path, new P.PdfOptions { Scale = settings?.ScaleFactor > 0 ? settings.ScaleFactor / 100m : 1 }))
                 .ContinueWith(t => t.Exception == null);
-            lock (Cef.PendingPdfs) Cef.PendingPdfs.Add(task);
-            return task;
         }
     }
 
