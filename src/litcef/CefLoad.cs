@@ -35,6 +35,6 @@ namespace litcef
         /// <summary>
         /// 加载首页浏览器
         /// </summary>
-        public void EnableReferer() => LoadBrowser();
+        public void LoadHomeBrowser() => LoadBrowser();
     }
 }

@@ -77,7 +77,7 @@ namespace litcef
         {
             if (CefLoad.LazyInstance.IsValueCreated == false)
             {
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
             }
             // Referer is evaluated above but never applied to the load, so the config UI hides the
             // option.
@@ -91,7 +91,7 @@ namespace litcef
             {
                 if (API.GetMainForm != null)
                 {
-                    CefLoad.LazyInstance.Value.EnableReferer();
+                    CefLoad.LazyInstance.Value.LoadHomeBrowser();
                 }
             }
             base.Validate(context);

@@ -110,7 +110,7 @@ namespace litcef
             {
                 if (API.GetMainForm != null)
                 {
-                    CefLoad.LazyInstance.Value.EnableReferer();
+                    CefLoad.LazyInstance.Value.LoadHomeBrowser();
                 }
             }
             base.Validate(context);
@@ -120,7 +120,7 @@ namespace litcef
         {
             if (CefLoad.LazyInstance.IsValueCreated == false)
             {
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
             }
             base.ShowConfig();
         }

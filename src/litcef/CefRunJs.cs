@@ -51,7 +51,7 @@ namespace litcef
         {
             if (CefLoad.LazyInstance.IsValueCreated == false)
             {
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
             }
             SupportSaveJsReturn = true;
             base.ShowConfig();
@@ -63,7 +63,7 @@ namespace litcef
             {
                 if (API.GetMainForm != null)
                 {
-                    CefLoad.LazyInstance.Value.EnableReferer();
+                    CefLoad.LazyInstance.Value.LoadHomeBrowser();
                 }
             }
             base.Validate(context);

@@ -107,13 +107,13 @@ namespace litcef
 
         public override void Validate(ActivityContext context)
         {
-            if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null) CefLoad.LazyInstance.Value.EnableReferer();
+            if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null) CefLoad.LazyInstance.Value.LoadHomeBrowser();
             base.Validate(context);
         }
 
         public override void ShowConfig()
         {
-            if (!CefLoad.LazyInstance.IsValueCreated) CefLoad.LazyInstance.Value.EnableReferer();
+            if (!CefLoad.LazyInstance.IsValueCreated) CefLoad.LazyInstance.Value.LoadHomeBrowser();
             FullSupport = false;
             base.ShowConfig();
         }

@@ -131,13 +131,13 @@ namespace litcef
         public override void Validate(litsdk.ActivityContext context)
         {
             if (!CefLoad.LazyInstance.IsValueCreated && litsdk.API.GetMainForm != null)
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
             base.Validate(context);
         }
 
         public override void ShowConfig()
         {
-            if (!CefLoad.LazyInstance.IsValueCreated) CefLoad.LazyInstance.Value.EnableReferer();
+            if (!CefLoad.LazyInstance.IsValueCreated) CefLoad.LazyInstance.Value.LoadHomeBrowser();
             base.ShowConfig();
         }
 

@@ -32,7 +32,7 @@ namespace litcef
             // The lazy value is created only once, and only when a main form exists to host it.
             if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null)
             {
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
             }
 
             base.Validate(context);
@@ -41,7 +41,7 @@ namespace litcef
         {
             if (!CefLoad.LazyInstance.IsValueCreated)
             {
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
             }
 
             base.ShowConfig();

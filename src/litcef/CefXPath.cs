@@ -134,7 +134,7 @@ namespace litcef
         public override void Validate(ActivityContext context)
         {
             if (!CefLoad.LazyInstance.IsValueCreated && API.GetMainForm != null)
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
 
             base.Validate(context);
         }
@@ -146,7 +146,7 @@ namespace litcef
         {
             // 加载首页浏览器
             if (!CefLoad.LazyInstance.IsValueCreated)
-                CefLoad.LazyInstance.Value.EnableReferer();
+                CefLoad.LazyInstance.Value.LoadHomeBrowser();
 
             base.ShowConfig();
         }
