@@ -12,11 +12,11 @@ namespace BrowserDialogs
         /// </summary>
         /// <param name="browserControl"></param>
         /// <param name="browser"></param>
-        /// <param name="isAlert"></param>
+        /// <param name="messageText"></param>
         /// <param name="isReload"></param>
         /// <param name="callback"></param>
         /// <returns></returns>
-        public bool OnBeforeUnloadDialog(IWebBrowser browserControl, IBrowser browser, string isAlert, bool isReload, IJsDialogCallback callback)
+        public bool OnBeforeUnloadDialog(IWebBrowser browserControl, IBrowser browser, string messageText, bool isReload, IJsDialogCallback callback)
         {
             return true;
         }

@@ -45,23 +45,23 @@ namespace LifeSpan
                     {
                         API.GetMainForm.Invoke().Invoke(new EventHandler((a, o) =>
                         {
-                            CefUI s = new CefUI() { AccessibleName = targetUrl };
+                            CefUI cefUi = new CefUI() { AccessibleName = targetUrl };
                             // The new tab passes the same mode on, so its own pop-ups also open in
                             // new tabs.
-                            s.browser.Tag = openInNewTab;
-                            API.AddTabPage(s);
+                            cefUi.browser.Tag = openInNewTab;
+                            API.AddTabPage(cefUi);
 
                             // This loop runs on the UI thread, so DoEvents keeps messages pumping
                             // while the browser initialises; after 30 seconds it throws, and the
                             // failure is logged below.
-                            while (s.browser.IsBrowserInitialized == false)
+                            while (cefUi.browser.IsBrowserInitialized == false)
                             {
                                 Thread.Sleep(100);
                                 System.Windows.Forms.Application.DoEvents();
                                 if (stopwatch.ElapsedMilliseconds > 30000) throw new Exception("浏览器初始化超时!");
                             }
 
-                            s.browser.Load(targetUrl);
+                            cefUi.browser.Load(targetUrl);
                         }));
                     }
                     catch (Exception ex)

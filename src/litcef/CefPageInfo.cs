@@ -37,12 +37,12 @@ namespace litcef
                     foreach (var name in chromeHost.GetBrowser().GetFrameNames())
                     {
                         string bodytext;
-                        var ff = chromeHost.GetBrowser().GetFrame(name);
-                        if (ff.IsMain)
+                        var frame = chromeHost.GetBrowser().GetFrame(name);
+                        if (frame.IsMain)
                         {
                             continue;
                         }
-                        bodytext = ff.GetSourceAsync().Result;
+                        bodytext = frame.GetSourceAsync().Result;
                         html += bodytext;
                     }
                 }

@@ -22,14 +22,14 @@ namespace litcef
             Cef.UIThreadTaskFactory.StartNew(() =>
             {
                 var rCtx = chromeHost.GetBrowser().GetHost().RequestContext;
-                string launch;
+                string error;
                 // The proxy preference lives on the browser's RequestContext and affects every
                 // browser that shares that context.
                 if (rCtx.SetPreference("proxy", new Dictionary<string, object>
                 {
                     ["mode"] = "fixed_servers",
                     ["server"] = proxy,
-                }, out launch))
+                }, out error))
                 {
                     // An empty server string is still sent in fixed_servers mode and is logged as
                     // a cancelled proxy.
@@ -38,7 +38,7 @@ namespace litcef
                         API.WriteLog("代理已被取消");
                         return;
                     }
-                    // Nothing is logged when SetPreference fails; the error text in launch is
+                    // Nothing is logged when SetPreference fails; its error text is
                     // discarded.
                     API.WriteLog("代理已设定为：" + proxy);
                 }

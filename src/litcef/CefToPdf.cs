@@ -18,14 +18,14 @@ namespace litcef
 
             var browser = CefLoad.CefUI_Select.browser;
 
-            string jsonPath = context.ReplaceVar(PdfPath);
+            string pdfPath = context.ReplaceVar(PdfPath);
 
             CefSharp.PdfPrintSettings printSetting = new CefSharp.PdfPrintSettings();
             printSetting.ScaleFactor = ScaleFactor;
             // Waits until the PDF is written; a failed export ends the activity.
-            if (!browser.GetMainFrame().Browser.PrintToPdfAsync( jsonPath, printSetting).Result)
-                throw new Exception("生成PDF失败：" + jsonPath);
-            API.WriteLog.Invoke("生成PDF路径：" + jsonPath);
+            if (!browser.GetMainFrame().Browser.PrintToPdfAsync( pdfPath, printSetting).Result)
+                throw new Exception("生成PDF失败：" + pdfPath);
+            API.WriteLog.Invoke("生成PDF路径：" + pdfPath);
         }
         public override void Validate(ActivityContext context)
         {
