@@ -43,7 +43,7 @@ namespace LifeSpan
                     stopwatch.Start();
                     try
                     {
-                        API.GetMainForm.Invoke().Invoke(new EventHandler((a, o) =>
+                        API.GetMainForm().Invoke(new EventHandler((a, o) =>
                         {
                             CefUI cefUi = new CefUI() { AccessibleName = targetUrl };
                             // The new tab passes the same mode on, so its own pop-ups also open in

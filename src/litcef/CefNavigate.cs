@@ -34,7 +34,7 @@ namespace litcef
                 isloading = true;
                 chromeHost.LoadingStateChanged += CefNavigate_LoadingStateChanged;//设置事件
                 // 开始加载页面
-                chromeHost.Load(url!);
+                chromeHost.Load(url);
                 stopWatch.Start();
                 // Gives the load time to begin, so the loop does not see a stale idle state before
                 // loading starts.

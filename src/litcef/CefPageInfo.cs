@@ -36,14 +36,12 @@ namespace litcef
                     // failure on any frame stops the loop and keeps what was collected so far.
                     foreach (var name in chromeHost.GetBrowser().GetFrameNames())
                     {
-                        string bodytext;
                         var frame = chromeHost.GetBrowser().GetFrame(name);
                         if (frame.IsMain)
                         {
                             continue;
                         }
-                        bodytext = frame.GetSourceAsync().Result;
-                        html += bodytext;
+                        html += frame.GetSourceAsync().Result;
                     }
                 }
                 catch

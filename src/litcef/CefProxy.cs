@@ -22,14 +22,13 @@ namespace litcef
             Cef.UIThreadTaskFactory.StartNew(() =>
             {
                 var rCtx = chromeHost.GetBrowser().GetHost().RequestContext;
-                string error;
                 // The proxy preference lives on the browser's RequestContext and affects every
                 // browser that shares that context.
                 if (rCtx.SetPreference("proxy", new Dictionary<string, object>
                 {
                     ["mode"] = "fixed_servers",
                     ["server"] = proxy,
-                }, out error))
+                }, out string error))
                 {
                     // An empty server string is still sent in fixed_servers mode and is logged as
                     // a cancelled proxy.

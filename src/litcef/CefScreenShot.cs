@@ -30,7 +30,7 @@ namespace litcef
             {
                 case ScreenShotType.Browser:
                 {
-                    var xpath = context.ReplaceVar(XPathStr).ToString();
+                    var xpath = context.ReplaceVar(XPathStr);
                     if (xpath == "") throw new Exception("未选择元素");
                     // The script runs in the named frame, so an XPath into a frame that does not
                     // match FrameName finds nothing.
@@ -65,7 +65,7 @@ namespace litcef
                             // back into the variable so later activities can read it.
                             var tmpFilename = UseTempPath
                                 ? Path.GetTempFileName()
-                                : (string) context.GetStr(SaveFilePathVarName);
+                                : context.GetStr(SaveFilePathVarName);
                             if (UseTempPath) context.SetVarStr(SaveFilePathVarName, tmpFilename);
 
                             // The image is written under the temp file's own extension regardless

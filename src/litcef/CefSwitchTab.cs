@@ -17,7 +17,6 @@ namespace litcef
         public override void Execute(litsdk.ActivityContext context)
         {
             CefLoad.LoadBrowser();
-            _ = CefLoad.CefUI_Select.browser;
 
             var tabName = context.ReplaceVar(TabName);
             CefUI tmpCefUi = null;
@@ -25,7 +24,7 @@ namespace litcef
 
             // Collects only exact CefUI tab pages; if several share the name, the last one seen
             // wins in tmpCefUi.
-            foreach (var tab in litsdk.API.GetTabPages.Invoke())
+            foreach (var tab in litsdk.API.GetTabPages())
             {
                 if (tab.GetType() != typeof(CefUI)) continue;
 

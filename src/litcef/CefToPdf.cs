@@ -25,7 +25,7 @@ namespace litcef
             // Waits until the PDF is written; a failed export ends the activity.
             if (!browser.GetMainFrame().Browser.PrintToPdfAsync( pdfPath, printSetting).Result)
                 throw new Exception("生成PDF失败：" + pdfPath);
-            API.WriteLog.Invoke("生成PDF路径：" + pdfPath);
+            API.WriteLog("生成PDF路径：" + pdfPath);
         }
         public override void Validate(ActivityContext context)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Windows.Forms;
 using CefSharp;
 using CefSharp.WinForms;
@@ -98,9 +97,7 @@ namespace litcef
             if (BackReload == false) return;
             if (this.IsDisposed) return;
 
-            Rectangle clientRectangle = this.ClientRectangle;
-
-            if (!clientRectangle.Contains(this.PointToClient(Control.MousePosition)))
+            if (!this.ClientRectangle.Contains(this.PointToClient(Control.MousePosition)))
             {
                 return;
             }

@@ -47,30 +47,29 @@ namespace litcef
                 case XPathType.GetAttValue:
                     {
                         var jscode = CefXPath.CefGetAttByXPathJs(lines, Attribute, false);
-                        var value = frame.EvaluateScriptAsync(jscode);
-                        var value2 = value.Result.Result;
-                        if (value2 == null)
+                        var result = frame.EvaluateScriptAsync(jscode).Result.Result;
+                        if (result == null)
                             throw new Exception("GetAttValue值为 NULL");
 
-                        var info = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(value2.ToString());
-                        var info2 = info.Count == 0 ? "" : info[0];
+                        var info = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(result.ToString());
+                        var firstValue = info.Count == 0 ? "" : info[0];
 
                         // 变量保存
                         if (context.ContainsStr(RWVarName))
                         {
-                            context.SetVarStr(RWVarName, info2);
-                            API.WriteLog($"GetAttValue值为：{info2.Length}");
+                            context.SetVarStr(RWVarName, firstValue);
+                            API.WriteLog($"GetAttValue值为：{firstValue.Length}");
                         }
                         else if (context.ContainsInt(RWVarName))
                         {
                             int number = 0;
-                            if (int.TryParse(info2, out number))
+                            if (int.TryParse(firstValue, out number))
                             {
-                                API.WriteLog("延时</Sleep>" + info2);
+                                API.WriteLog("延时</Sleep>" + firstValue);
                             }
                             else
                             {
-                                API.WriteLog("延时</Sleep>格式错误" + info2);
+                                API.WriteLog("延时</Sleep>格式错误" + firstValue);
                             }
 
                             context.SetVarInt(RWVarName, number);
@@ -89,9 +88,8 @@ namespace litcef
                         var value = context.GetStr(RWVarName);
 
                         var jscode = CefXPath.CefSetAttByXPathJs(lines, Attribute, value, false);
-                        var value1 = frame.EvaluateScriptAsync(jscode);
-                        var value2 = value1.Result.Result;
-                        if (null == value2 || value2.ToString() != "true")
+                        var result = frame.EvaluateScriptAsync(jscode).Result.Result;
+                        if (null == result || result.ToString() != "true")
                             throw new Exception("SetAttValue值为 NULL");
 
                         API.WriteLog("SetAttValue成功");
@@ -101,9 +99,8 @@ namespace litcef
                 case XPathType.Click:
                     {
                         var jscode = CefXPath.CefClickByXPathJs(lines, Attribute, false);
-                        var value = frame.EvaluateScriptAsync(jscode);
-                        var value2 = value.Result.Result;
-                        if (value2 != null && value2.ToString() == "true")
+                        var result = frame.EvaluateScriptAsync(jscode).Result.Result;
+                        if (result != null && result.ToString() == "true")
                             API.WriteLog("点击成功");
                         else
                             API.WriteLog("点击位置值为 NULL");
